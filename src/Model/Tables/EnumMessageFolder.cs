@@ -1,0 +1,7 @@
+namespace Solmedex.Model.Tables
+{
+    public enum EnumMessageFolder
+    {
+        Inbox
+    }
+}
