@@ -161,6 +161,9 @@ public class JobTests
 
         var hossein = As(Hossein, "2", "teacher-hossein");
         Assert.EndsWith("پیوست: 2", Line(hossein, Find(hossein, subject) + 2));
+        Tap(hossein, subject, -1);
+        Tap(hossein, "(بستن)");
+        Assert.IsType<InboxPage>(hossein.Top);
         var maryam = As(Maryam, "2", "teacher-maryam");
         Assert.EndsWith("پیوست: 2", Line(maryam, Find(maryam, subject) + 2));
 
