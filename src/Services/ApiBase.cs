@@ -14,16 +14,21 @@ namespace Solmedex.Services
     /// </summary>
     public class ApiBase
     {
-        protected HttpClient CreateClient(string token)
+        /// <summary>
+        /// One client for all calls, so that they share its connections.
+        /// </summary>
+        private static readonly HttpClient Client = new HttpClient();
+
+        protected Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, HttpContent content, string token)
         {
-            var client = new HttpClient { BaseAddress = new Uri(Settings.ApiUrl) };
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            return client;
+            var request = new HttpRequestMessage(method, new Uri(new Uri(Settings.ApiUrl), path)) { Content = content };
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            return Client.SendAsync(request);
         }
 
         protected Task<HttpResponseMessage> PostAsync(string path, object row, string token)
         {
-            return CreateClient(token).PostAsync(path, new StringContent(JsonConvert.SerializeObject(row), Encoding.UTF8, "application/json"));
+            return SendAsync(HttpMethod.Post, path, new StringContent(JsonConvert.SerializeObject(row), Encoding.UTF8, "application/json"), token);
         }
 
         /// <summary>
@@ -31,7 +36,7 @@ namespace Solmedex.Services
         /// </summary>
         protected async Task<T> GetAsync<T>(string path, string token)
         {
-            var response = await CreateClient(token).GetAsync(path);
+            var response = await SendAsync(HttpMethod.Get, path, null, token);
             response.EnsureSuccessStatusCode();
             return JsonConvert.DeserializeObject<T>(await response.Content.ReadAsStringAsync());
         }
@@ -42,7 +47,7 @@ namespace Solmedex.Services
         public async Task<string> UploadFile(FileData file, string token)
         {
             var content = new MultipartFormDataContent { { new ByteArrayContent(file.DataArray), "file", file.FileName } };
-            var response = await CreateClient(token).PostAsync("api/File/Upload", content);
+            var response = await SendAsync(HttpMethod.Post, "api/File/Upload", content, token);
             return response.IsSuccessStatusCode ? JsonConvert.DeserializeObject<string>(await response.Content.ReadAsStringAsync()) : null;
         }
     }
