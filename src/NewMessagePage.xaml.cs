@@ -234,8 +234,8 @@ namespace Solmedex.Messaging
                         var fileCount = 0;
                         if (AttachList.Count >0)
                         {
-                            // A failed upload or link is skipped quietly; the message still goes
-                            // out without that file.
+                            // A failed upload or link stops the send below, before any recipient
+                            // gets the message.
                             foreach (var file in AttachList)
                             {
                                 var fileName = await apiBase.UploadFile(file, Settings.AccessToken);
@@ -266,6 +266,12 @@ namespace Solmedex.Messaging
                                     }
                                 }    
                             }
+                        }
+                        if (fileCount < AttachList.Count)
+                        {
+                            DependencyService.Get<ILodingPageService>().HideLoadingPage();
+                            await DisplayAlert("پیام", "متاسفانه پیام شما ارسال نشد", "تایید");
+                            return;
                         }
                         // fileCount is reused to count recipients, so the file count is dropped
                         // here and the alert shows how many recipient rows succeeded.

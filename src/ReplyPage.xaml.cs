@@ -71,12 +71,11 @@ namespace Solmedex.Messaging
 
                             FooterIsVisible = true;
                         }
-                        pub_MessageUser = (this.BindingContext as Pub_MessageUser);
-                        // This changes the subject on the shared object itself, so any other view
-                        // bound to it also shows the prefix.
+                        pub_MessageUser = (this.BindingContext as Pub_MessageUser).Copy();
+                        // The prefix goes on a copy, so the inbox row keeps its own subject and a
+                        // later reply to it gets the prefix once.
                         pub_MessageUser.Message_Subject = "پاسخ:" + pub_MessageUser.Message_Subject;
-                        // Rebinding the same instance needs a null first, or the bindings do not
-                        // refresh the changed subject.
+                        // The page is bound to the copy from here on.
                         BindingContext = null;
                         BindingContext = pub_MessageUser;
                         DependencyService.Get<ILodingPageService>().HideLoadingPage();
@@ -193,8 +192,8 @@ namespace Solmedex.Messaging
                         // Reduces the JSON-quoted id to bare digits for long.Parse below.
                         msgID = msgID.Replace(@"\", "").Trim(new char[] { '"' });
                         var fileCount = 0;
-                        // Files that fail to upload or link are skipped quietly; fileCount is
-                        // never used after this loop.
+                        // fileCount counts the files uploaded and linked; a failed one stops the
+                        // send below, before the original sender gets the reply.
                         foreach (var file in AttachList)
                         {
                             var fileName = await apiBase.UploadFile(file, Settings.AccessToken);
@@ -225,6 +224,12 @@ namespace Solmedex.Messaging
                                 }
                             }
                         }
+                        if (fileCount < AttachList.Count)
+                        {
+                            DependencyService.Get<ILodingPageService>().HideLoadingPage();
+                            await DisplayAlert("پیام", "متاسفانه پیام شما ارسال نشد", "تایید");
+                            return;
+                        }
 
                         // Message_UserID of the original message is its sender, who becomes the
                         // only recipient. MessageUser_ReplyTo stays null, so the new row does not
@@ -240,8 +245,8 @@ namespace Solmedex.Messaging
                         };
                         var respMsg = await apiUsers.InsertMessageUserAsync(messageReceipts, Settings.AccessToken);
                         DependencyService.Get<ILodingPageService>().HideLoadingPage();
-                        // Success is judged only by the recipient row; file failures are not
-                        // reported.
+                        // Success is judged by the recipient row; a file failure stopped the send
+                        // above.
                         if (respMsg.IsSuccessStatusCode)
                         {
                             await DisplayAlert("پیام", "پیام شما ارسال شد", "تایید");

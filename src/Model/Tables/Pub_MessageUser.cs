@@ -18,5 +18,10 @@ namespace Solmedex.Model.Tables
         public string Message_Body { get; set; }
         public Guid? Message_UserID { get; set; }
         public int Message_FileCount { get; set; }
+
+        /// <summary>
+        /// A copy of the row, for a page that changes it without changing the row that others show.
+        /// </summary>
+        public Pub_MessageUser Copy() => (Pub_MessageUser)MemberwiseClone();
     }
 }
