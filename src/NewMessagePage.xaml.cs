@@ -110,8 +110,6 @@ namespace Solmedex.Messaging
                 // below.
                 if (file != null)
                 {
-                    string fileName = file.FileName;
-
                     if (AttachList.FirstOrDefault(x => x.FileName == file.FileName) == null)
                     {
                         AttachList.Add(file);
@@ -133,7 +131,7 @@ namespace Solmedex.Messaging
                     ReplyListView.HeightRequest = 0;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 DependencyService.Get<IMessage>().ShortTime("خطا در انتخاب فایل رخ داده است");
             }
@@ -327,8 +325,7 @@ namespace Solmedex.Messaging
 
             else
             {
-                string message = "اینترنت شما قطع است";
-                DependencyService.Get<IMessage>().ShortTime(message);
+                DependencyService.Get<IMessage>().ShortTime("اینترنت شما قطع است");
             }
         }
 

@@ -91,8 +91,7 @@ namespace Solmedex.Messaging
                 }
                 else
                 {
-                    string message = "اینترنت شما قطع است";
-                    DependencyService.Get<IMessage>().ShortTime(message);
+                    DependencyService.Get<IMessage>().ShortTime("اینترنت شما قطع است");
                 }
                
             }
@@ -116,8 +115,6 @@ namespace Solmedex.Messaging
                 var file = await CrossFilePicker.Current.PickFile(GlobalFunctions.AllowedMessageFileExtension);
                 if (file != null)
                 {
-                    string fileName = file.FileName;
-
                     if (AttachList.FirstOrDefault(x => x.FileName == file.FileName) == null)
                     {
                         AttachList.Add(file);
@@ -130,7 +127,7 @@ namespace Solmedex.Messaging
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 DependencyService.Get<IMessage>().ShortTime("خطا در انتخاب فایل رخ داده است");
             }
@@ -276,8 +273,7 @@ namespace Solmedex.Messaging
 
             else
             {
-                string message = "اینترنت شما قطع است";
-                DependencyService.Get<IMessage>().ShortTime(message);
+                DependencyService.Get<IMessage>().ShortTime("اینترنت شما قطع است");
             }
         }
     }
