@@ -113,8 +113,8 @@ namespace Solmedex.Messaging
                     if (AttachList.FirstOrDefault(x => x.FileName == file.FileName) == null)
                     {
                         AttachList.Add(file);
-                        ReplyListView.ItemsSource = null;
-                        ReplyListView.ItemsSource = AttachList;
+                        AttachListView.ItemsSource = null;
+                        AttachListView.ItemsSource = AttachList;
                     }
                     else
                     {
@@ -123,12 +123,12 @@ namespace Solmedex.Messaging
                 }
                 if (AttachList.Count > 0)
                 {
-                    ReplyListView.HeightRequest = 100;
+                    AttachListView.HeightRequest = 100;
                     
                 }
                 else
                 {
-                    ReplyListView.HeightRequest = 0;
+                    AttachListView.HeightRequest = 0;
                 }
             }
             catch (Exception)
@@ -149,12 +149,12 @@ namespace Solmedex.Messaging
                 if (CheckingItem != null)
                 {
                     AttachList.Remove(CheckingItem);
-                    ReplyListView.ItemsSource = null;
-                    ReplyListView.ItemsSource = AttachList;
+                    AttachListView.ItemsSource = null;
+                    AttachListView.ItemsSource = AttachList;
                 }
                 if (AttachList.Count == 0)
                 {
-                    ReplyListView.HeightRequest = 0;
+                    AttachListView.HeightRequest = 0;
                 }
             }
         }

@@ -118,8 +118,8 @@ namespace Solmedex.Messaging
                     if (AttachList.FirstOrDefault(x => x.FileName == file.FileName) == null)
                     {
                         AttachList.Add(file);
-                        ReplyListView.ItemsSource = null;
-                        ReplyListView.ItemsSource = AttachList;
+                        AttachListView.ItemsSource = null;
+                        AttachListView.ItemsSource = AttachList;
                     }
                     else
                     {
@@ -142,8 +142,8 @@ namespace Solmedex.Messaging
                 if (CheckingItem != null)
                 {
                     AttachList.Remove(CheckingItem);
-                    ReplyListView.ItemsSource = null;
-                    ReplyListView.ItemsSource = AttachList;
+                    AttachListView.ItemsSource = null;
+                    AttachListView.ItemsSource = AttachList;
                 }
             }
         }
