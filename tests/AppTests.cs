@@ -10,12 +10,12 @@ using Xunit;
 /// Drives App through the console host, as a user would, against the stand-in server that it
 /// starts on a free loopback port.
 /// </summary>
-public class JobTests
+public class AppTests
 {
     private const string Ali = "a1000000-0000-0000-0000-000000000001", Maryam = "b2000000-0000-0000-0000-000000000001", Hossein = "b2000000-0000-0000-0000-000000000002";
     private static readonly string Url = StartServer();
 
-    public JobTests()
+    public AppTests()
     {
         ConsoleMessage.Said.Clear();
     }
