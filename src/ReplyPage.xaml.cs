@@ -76,7 +76,6 @@ namespace Solmedex.Messaging
                         // later reply to it gets the prefix once.
                         pub_MessageUser.Message_Subject = "پاسخ:" + pub_MessageUser.Message_Subject;
                         // The page is bound to the copy from here on.
-                        BindingContext = null;
                         BindingContext = pub_MessageUser;
                         DependencyService.Get<ILodingPageService>().HideLoadingPage();
                     }
